@@ -1,0 +1,158 @@
+using System;
+using Calrito.EDIC;
+using Calrito.EDIC.ConfigIF;
+using static Calrito.EDIC.ConfigIF.edicconf7;
+
+namespace Calrito.EDIC.ConfigData
+{
+    /// <summary>
+    /// USB driver parameter class
+    /// </summary>
+    public class DriverParsUSB : DriverParameter
+    {
+        #region Members
+        /// <summary>
+        /// Parameter member hol all known driver parameters.
+        /// </summary>
+        protected EdicDriverPars_usb edp_;
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// This method gives a main param string for the simple implementation. Not optimal in any
+        /// regard. 
+        /// </summary>
+        public override string MainConnectionParams
+        {
+            // USB has no summary text; the channel count is read through NumChannels.
+            get { return ""; }
+        }
+        /// <summary>
+        /// Number of channels of the device.
+        /// </summary>
+        public UInt32 NumChannels
+        {
+            get { return edp_.numChannels;}
+        }
+        #endregion
+
+		#region Constructors
+
+        /// <summary>
+        /// This constructor is used to generate the basic class object. Many values are not
+        /// set / initialised with this instance. To use the driver, it's necessary to load
+        /// the values from the runtime engine.
+        /// <code>
+        /// DriverParameter.LoadConnectionInfo(EDIC Edic, System.IntPtr Edicinfo, UInt32 Connectionindex);
+        /// </code>
+        /// </summary>
+        public DriverParsUSB()
+        {
+            // Defaults ..
+            edp_.numChannels = 0;
+            // Like PCI, USB starts with status DONE, so Status reports success before any load.
+            edp_.status = (UInt32) Status.DONE;
+            connectionType_ = HostConType.USB;
+            connectionName_ = "USB";
+        }
+
+        #endregion
+
+		#region Methods
+		
+		/// <summary>
+		/// This method provides the loading of the configuration block.
+		/// </summary>
+		/// <param name="ConnectionIndex">
+		/// index for retrieved interface block, that has to be set correct
+		/// for useful retrieval action
+		/// </param>
+		/// <param name="EdicInfo">
+		/// retrieved from EDIC instance
+		/// </param>
+		/// <param name="Edic">
+		/// instance of EDIC object
+		/// </param>
+		/// <returns>
+		/// <c>true</c> on success or else <c>false</c>.
+		/// </returns>
+		public override bool LoadConnectionInfo(EDIC Edic, IntPtr EdicInfo, UInt32 ConnectionIndex)
+		{
+			// A zero handle cannot be passed to the native layer, so it is rejected before any
+			// call is made.
+			if (EdicInfo.Equals(IntPtr.Zero))
+				throw new ArgumentException("Couldn't load connection data without valid reference", "EdicInfo");
+			// range with zero comparison is pointless
+			if (0>ConnectionIndex)
+				throw new ArgumentException("Couldn't load connection data without valid index", "ConnectionIndex");
+			// Loading into a temporary keeps edp_ unchanged when the native call throws or returns
+			// an unhandled status.
+			EdicDriverPars_usb _tmp =new EdicDriverPars_usb();
+			try
+			{
+				// we don't need to expand the parameters
+				_tmp = edicconf7.GetEdicDriverPars_usb(EdicInfo,ConnectionIndex);
+				// Only NOT_SUPPORTED and DONE change state; other statuses keep the previous block
+				// and flags.
+				if (_tmp.status.Equals((UInt32) Status.NOT_SUPPORTED))
+				{
+					// Resets the channel count from any earlier load, keeping only the status.
+					edp_ = new EdicDriverPars_usb();
+					edp_.status = _tmp.status;
+					isLoaded_ = true;
+					isInitialized_ = false;
+				}
+				else if (_tmp.status.Equals((UInt32) Status.DONE))
+				{
+					edp_ = _tmp;
+					isLoaded_ = true;
+					isInitialized_ = true;
+				}
+			}
+			catch (Exception)
+			{
+				// Native failures are swallowed; the return value reflects only earlier successful
+				// loads.
+				return isLoaded_;
+			}
+			return isLoaded_;
+		} // LoadConnectionInfo
+		
+		/// <summary>
+		/// method gives number of strings available for <c>GetValue</c>
+		/// </summary>
+		/// <returns></returns>
+		public override UInt32 GetValueCount()
+		{
+			// Reflection over the struct's public fields; count and GetValue index share the same
+			// field list.
+			return (UInt32) edp_.GetType().GetFields().Length;
+		} // GetValueCount
+
+		/// <summary>
+		/// method gives 'formated' value information for display purposes
+		/// </summary>
+		/// <param name="Index">value index must be in the range of 0 ... count </param>
+		/// <returns>
+		/// correct <c>string</c> formated value or error string on failure
+		/// for braindead values
+		/// </returns>
+		public override String GetValue(UInt32 Index)
+		{
+			// Index must be below GetValueCount, otherwise the array access throws.
+			return edp_.GetType().GetFields()[Index].GetValue(edp_).ToString();
+		} // GetValue
+		
+		/// <summary>
+		/// Property to access the configuration specific status flag.
+		/// </summary>
+		public override Status Status
+		{
+			get { return edp_.Status; }
+		} // Status
+		
+		#endregion
+
+    }
+}
