@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Calrito.EDIC.ConfigIF;
+using static Calrito.EDIC.ConfigIF.edicconf7;
 
 namespace Calrito.EDIC.ConfigData
 {
