@@ -278,9 +278,8 @@ namespace Calrito.EDIC.ConfigData
 
         public edicconf7.Status AddNetIPConnection() 
         {
-            // Uses the already loaded parameters only; before HWParameter has been read this cast
-            // fails and the call throws.
-            HardwareParsEWLAN ewlanHwParams = hwParam_ as HardwareParsEWLAN;
+            // Reading HWParameter loads the parameters when they are not loaded yet.
+            HardwareParsEWLAN ewlanHwParams = HWParameter as HardwareParsEWLAN;
             if (null == ewlanHwParams)
             {
                 throw new InvalidOperationException("Called AddNetIPConnection() for an EDIC of wrong type; expected type '" + Calrito.EDIC.ConfigIF.edicconf7.EdicType.EDIC_WLAN.ToString() + "', current type '" + Type.ToString() + "'");
@@ -443,7 +442,9 @@ namespace Calrito.EDIC.ConfigData
 
         public HWParamLoader GetHWParamLoader()
         {
-            return HardwareParameter.GetHWParamLoader(this);
+            HWParamLoader loader = HardwareParameter.GetHWParamLoader(this);
+            loader.HardwareParametersLoaded += OnHardwareParametersLoaded;
+            return loader;
         }
 
         public void RemoveManualHostConnections()

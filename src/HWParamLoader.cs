@@ -129,9 +129,8 @@ namespace Calrito.EDIC.ConfigData
                 done_ = true;
             }
 
-            // If the hardware parameter type is Type_NONE, retVal stays null and this line throws
-            // NullReferenceException.
-            return retVal.Status.Equals(Status.OK);
+            // If the hardware parameter type is Type_NONE, retVal stays null: nothing was loaded.
+            return null != retVal && retVal.Status.Equals(Status.OK);
         }
 
         protected void OnHardwareParametersLoaded(object sender, EventArgs e)

@@ -150,6 +150,7 @@ namespace Calrito.EDIC.ConfigData
 			base()
 		{
 			InstanceCounter++;
+			hardwareParameterType_ = Calrito.EDIC.ConfigIF.edicconf7.HardwareParType.HW_ETH_WLAN;
 			hwParams_ = Original.hwParams_;
 			Status_ = Original.Status_;
 			SerialNumber_ = Original.SerialNumber_;
@@ -402,6 +403,7 @@ namespace Calrito.EDIC.ConfigData
 			{
 				PIN_ = "";
 			}
+			OnHardwareParametersLoaded();
 			return (ConfigIF.edicconf7.Status.STATUS_OK == Status_);
 		}
 
@@ -446,8 +448,8 @@ namespace Calrito.EDIC.ConfigData
 
 		private void SetIpAddress(byte[] IPv4Address, UInt32 IPAddressBinary)
 		{
-			// Only arrays shorter than 3 are rejected, so a 3-byte array still fails at index 3.
-			if (3 > IPv4Address.Length)
+			// An IPv4 address has 4 bytes.
+			if (4 > IPv4Address.Length)
 			{
 				throw new ArgumentException("The provided IPv4Address Byte array is too " +
                     "short to contain a valid IPv4 address.");

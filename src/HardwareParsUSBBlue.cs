@@ -114,7 +114,12 @@ namespace Calrito.EDIC.ConfigData
         {
             hwParams_ = GetEdicHardwarePars_USBBLUE(Edic.Type, Edic.SerialNumber);
             // Initialization succeeds only when the device reports a status of exactly 1.
-            return (1 == hwParams_.status);
+            if (1 == hwParams_.status)
+            {
+                OnHardwareParametersLoaded();
+                return true;
+            }
+            return false;
         }
 
 
@@ -151,8 +156,7 @@ namespace Calrito.EDIC.ConfigData
                 if (!CheckString(PIN, MaxPINLength))
                 {
                     err = true;
-                    // This message prints DeviceName, not PIN, as the rejected value.
-                    ErrorLog += Environment.NewLine + "Invalid Passkey longer than allowed " + MaxPINLength + " characters: '" + DeviceName + "'";
+                    ErrorLog += Environment.NewLine + "Invalid Passkey longer than allowed " + MaxPINLength + " characters: '" + PIN + "'";
                 }
 
                 if (!CheckSecurityMode(SecurityMode))

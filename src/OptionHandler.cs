@@ -23,7 +23,8 @@ namespace Calrito.EDIC.ConfigData
                 if (null == availableDeviceTypes_)
                 {
                     EdicType[] enumVals = (EdicType[])(Enum.GetValues(typeof(EdicType)));
-                    availableDeviceTypes_ = new Dictionary<string, EdicType>();
+                    // Registry key names are case-insensitive, and so is this lookup.
+                    availableDeviceTypes_ = new Dictionary<string, EdicType>(StringComparer.OrdinalIgnoreCase);
                     foreach (EdicType curVal in enumVals)
                     {
                         // Add throws if two enum members have the same name. Enum values that
