@@ -187,27 +187,12 @@ namespace Calrito.EDIC.ConfigIF
 
       public static IntPtr FindEdics()
       {
-         lock (lock_)
-         {
-            if (null == devices_)
-            {
-               return IntPtr.Zero;
-            }
-            List<EdicInfo> found = new List<EdicInfo>();
-            foreach (Device device in devices_)
-            {
-               if (device.Connections.Count > 0)
-               {
-                  found.Add(Snapshot(device));
-               }
-            }
-            return NewHandle(found);
-         }
+         return NewFindHandle(() => devices_.FindAll(d => d.Connections.Count > 0).ConvertAll(Snapshot));
       }
 
       public static uint GetNumEdics(IntPtr findEdics)
       {
-         lock (lock_) { return (uint)Get<List<EdicInfo>>(findEdics).Count; }
+         return CountOf<EdicInfo>(findEdics);
       }
 
       public static IntPtr GetEdicInfo(IntPtr findEdics, uint index)
@@ -302,33 +287,17 @@ namespace Calrito.EDIC.ConfigIF
 
       public static IntPtr FindCOMPorts()
       {
-         lock (lock_)
-         {
-            if (null == devices_)
-            {
-               return IntPtr.Zero;
-            }
-            List<PortInfo> found = new List<PortInfo>();
-            foreach (Port port in ports_)
-            {
-               found.Add(new PortInfo { szPortName = port.Name, status = (uint)Status.OK });
-            }
-            return NewHandle(found);
-         }
+         return NewFindHandle(() => ports_.ConvertAll(p => new PortInfo { szPortName = p.Name, status = (uint)Status.OK }));
       }
 
       public static uint GetNumComPorts(IntPtr comPorts)
       {
-         lock (lock_) { return (uint)Get<List<PortInfo>>(comPorts).Count; }
+         return CountOf<PortInfo>(comPorts);
       }
 
       public static PortInfo GetComPortInfo(IntPtr comPorts, uint index)
       {
-         lock (lock_)
-         {
-            List<PortInfo> found = Get<List<PortInfo>>(comPorts);
-            return index < found.Count ? found[(int)index] : new PortInfo { status = (uint)Status.INVALID_PARAMETER };
-         }
+         return EntryOf(comPorts, index, new PortInfo { status = (uint)Status.INVALID_PARAMETER });
       }
 
       public static void CloseHCOMPORTINFO(IntPtr comPorts)
@@ -339,36 +308,18 @@ namespace Calrito.EDIC.ConfigIF
       /// <summary>Every EDIC with Bluetooth parameters is in radio range; the timeout is not waited for.</summary>
       public static IntPtr FindBtEdics(uint timeout)
       {
-         lock (lock_)
-         {
-            if (null == devices_)
-            {
-               return IntPtr.Zero;
-            }
-            List<BtEdicInfo> found = new List<BtEdicInfo>();
-            foreach (Device device in devices_)
-            {
-               if (HasBluetooth(device))
-               {
-                  found.Add(new BtEdicInfo { serialNumber = device.Serial, szDevName = device.UsbBlue.bt_pars.szDevName, status = (uint)Status.OK });
-               }
-            }
-            return NewHandle(found);
-         }
+         return NewFindHandle(() => devices_.FindAll(HasBluetooth).ConvertAll(d =>
+            new BtEdicInfo { serialNumber = d.Serial, szDevName = d.UsbBlue.bt_pars.szDevName, status = (uint)Status.OK }));
       }
 
       public static uint GetNumBtEdics(IntPtr btFind)
       {
-         lock (lock_) { return (uint)Get<List<BtEdicInfo>>(btFind).Count; }
+         return CountOf<BtEdicInfo>(btFind);
       }
 
       public static BtEdicInfo GetBtEdicInfo(IntPtr btFind, uint index)
       {
-         lock (lock_)
-         {
-            List<BtEdicInfo> found = Get<List<BtEdicInfo>>(btFind);
-            return index < found.Count ? found[(int)index] : new BtEdicInfo { status = (uint)Status.INVALID_PARAMETER };
-         }
+         return EntryOf(btFind, index, new BtEdicInfo { status = (uint)Status.INVALID_PARAMETER });
       }
 
       public static void CloseHBtFind(IntPtr btFind)
@@ -632,8 +583,9 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            Status status = CheckHardwarePars(type, serialNumber, HardwareParType.HW_USB_BLUE);
-            return Status.OK == status ? FindDevice(type, serialNumber).UsbBlue : new EdicHardwarePars_USBBLUE { status = (uint)status };
+            Status status;
+            Device device = WithHardwarePars(type, serialNumber, HardwareParType.HW_USB_BLUE, out status);
+            return null != device ? device.UsbBlue : new EdicHardwarePars_USBBLUE { status = (uint)status };
          }
       }
 
@@ -642,10 +594,10 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            Status status = CheckHardwarePars(type, serialNumber, HardwareParType.HW_USB_BLUE);
-            if (Status.OK == status)
+            Status status;
+            Device device = WithHardwarePars(type, serialNumber, HardwareParType.HW_USB_BLUE, out status);
+            if (null != device)
             {
-               Device device = FindDevice(type, serialNumber);
                device.UsbBlue.timerBuzzer = pars.timerBuzzer;
                device.UsbBlue.timerPowerOff = pars.timerPowerOff;
                if (pars.hasBtPars)
@@ -668,8 +620,9 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            Status status = CheckHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN);
-            return Status.OK == status ? FindDevice(type, serialNumber).Ewlan : new EdicHardwarePars_EWLAN { status = (uint)status };
+            Status status;
+            Device device = WithHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN, out status);
+            return null != device ? device.Ewlan : new EdicHardwarePars_EWLAN { status = (uint)status };
          }
       }
 
@@ -677,11 +630,12 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            Status status = CheckHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN);
-            if (Status.OK == status)
+            Status status;
+            Device device = WithHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN, out status);
+            if (null != device)
             {
                pars.status = (uint)Status.OK;
-               FindDevice(type, serialNumber).Ewlan = pars;
+               device.Ewlan = pars;
             }
             return (uint)status;
          }
@@ -696,7 +650,8 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            return Status.OK == CheckHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN) ? MaxRadioChannel : 0;
+            Status status;
+            return null != WithHardwarePars(type, serialNumber, HardwareParType.HW_ETH_WLAN, out status) ? MaxRadioChannel : 0;
          }
       }
 
@@ -796,22 +751,27 @@ namespace Calrito.EDIC.ConfigIF
       {
          lock (lock_)
          {
-            Status status = CheckHardwarePars(type, serialNumber, parType);
-            if (Status.OK == status)
+            Status status;
+            Device device = WithHardwarePars(type, serialNumber, parType, out status);
+            if (null != device)
             {
-               SetFactoryParameters(FindDevice(type, serialNumber));
+               SetFactoryParameters(device);
             }
             return (uint)status;
          }
       }
 
-      private static Status CheckHardwarePars(EdicType type, uint serialNumber, HardwareParType parType)
+      /// <summary>The EDIC when it has hardware parameters of that type, else null and why not.</summary>
+      private static Device WithHardwarePars(EdicType type, uint serialNumber, HardwareParType parType, out Status status)
       {
+         status = Status.EDIC_DRIVER_NOT_LOADED;
          if (null == devices_)
          {
-            return Status.EDIC_DRIVER_NOT_LOADED;
+            return null;
          }
-         return null != FindDevice(type, serialNumber) && parType == GetEdicHardwareParType(type) ? Status.OK : Status.FAILED;
+         Device device = parType == GetEdicHardwareParType(type) ? FindDevice(type, serialNumber) : null;
+         status = null != device ? Status.OK : Status.FAILED;
+         return device;
       }
 
       private static Device FindDevice(EdicType type, uint serialNumber)
@@ -917,6 +877,29 @@ namespace Calrito.EDIC.ConfigIF
             object box = pars;
             typeof(T).GetField("status").SetValue(box, (uint)status);
             return (T)box;
+         }
+      }
+
+      /// <summary>A handle on what the search finds now; zero while the driver is not initialized.</summary>
+      private static IntPtr NewFindHandle<T>(Func<List<T>> search)
+      {
+         lock (lock_)
+         {
+            return null == devices_ ? IntPtr.Zero : NewHandle(search());
+         }
+      }
+
+      private static uint CountOf<T>(IntPtr findHandle)
+      {
+         lock (lock_) { return (uint)Get<List<T>>(findHandle).Count; }
+      }
+
+      private static T EntryOf<T>(IntPtr findHandle, uint index, T outOfRange)
+      {
+         lock (lock_)
+         {
+            List<T> found = Get<List<T>>(findHandle);
+            return index < found.Count ? found[(int)index] : outOfRange;
          }
       }
 
