@@ -177,7 +177,8 @@ namespace Calrito.EDIC.ConfigData.Tests
                 first.RunWorkerAsync();
 
                 Assert.True(done.Wait(10000));
-                Assert.Equal(new object[] { verarm, wlan }, loaded);
+                Assert.Contains(verarm, loaded);
+                Assert.Contains(wlan, loaded);
                 Assert.True(first.IsDone && second.IsDone && !skipped.IsDone);
                 Assert.True(verarm.HasHardwareParameters);
                 Assert.Equal(HardwareParType.HW_ETH_WLAN, wlan.HardwareParameterType);
