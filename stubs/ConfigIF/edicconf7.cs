@@ -387,18 +387,13 @@ namespace Calrito.EDIC.ConfigIF
             {
                return Status.INVALID_PARAMETER;
             }
-            Port port = FindPort(spp.szComPort);
-            if (null == port)
+            Status status;
+            Device device = PairedToPort(spp.szComPort, out status);
+            if (null != device)
             {
-               return Status.COMPORT_ERROR;
+               ConnectBluetooth(device, spp.szComPort, removeConflicts);
             }
-            Device device = FindPairedDevice(port);
-            if (null == device)
-            {
-               return Status.NO_BT_EDIC;
-            }
-            ConnectBluetooth(device, port.Name, removeConflicts);
-            return Status.OK;
+            return status;
          }
       }
 
@@ -412,19 +407,14 @@ namespace Calrito.EDIC.ConfigIF
             {
                return Status.EDIC_DRIVER_NOT_LOADED;
             }
-            Port port = FindPort(spp.szComPort);
-            if (null == port)
+            Status status;
+            Device device = PairedToPort(spp.szComPort, out status);
+            if (null != device)
             {
-               return Status.COMPORT_ERROR;
+               type = device.Type;
+               serialNumber = device.Serial;
             }
-            Device device = FindPairedDevice(port);
-            if (null == device)
-            {
-               return Status.NO_BT_EDIC;
-            }
-            type = device.Type;
-            serialNumber = device.Serial;
-            return Status.OK;
+            return status;
          }
       }
 
@@ -784,14 +774,13 @@ namespace Calrito.EDIC.ConfigIF
          return HardwareParType.HW_USB_BLUE == GetEdicHardwareParType(device.Type) && device.UsbBlue.hasBtPars;
       }
 
-      private static Port FindPort(string name)
+      /// <summary>The EDIC paired to the serial port, else null and why not.</summary>
+      private static Device PairedToPort(string portName, out Status status)
       {
-         return ports_.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-      }
-
-      private static Device FindPairedDevice(Port port)
-      {
-         return 0 == port.PairedSerial ? null : devices_.Find(d => HasBluetooth(d) && port.PairedSerial == d.Serial);
+         Port port = ports_.Find(p => string.Equals(p.Name, portName, StringComparison.OrdinalIgnoreCase));
+         Device device = null == port || 0 == port.PairedSerial ? null : devices_.Find(d => HasBluetooth(d) && port.PairedSerial == d.Serial);
+         status = null == port ? Status.COMPORT_ERROR : null == device ? Status.NO_BT_EDIC : Status.OK;
+         return device;
       }
 
       private static bool IsBluetoothOnPort(Connection con, string portName)
