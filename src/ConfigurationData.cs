@@ -150,9 +150,10 @@ namespace Calrito.EDIC.ConfigData
       /// </summary>
       private void Dispose(bool disposing)
       {
-         // End is called only while the driver is initialized. It takes no per-instance handle, so
-         // disposing any instance ends the driver session for all of them.
-         if (edicconf7.IsInitialized)
+         // End is called only on Dispose while the driver is initialized. It takes no per-instance
+         // handle, so disposing any instance ends the driver session for all of them; a finalized
+         // instance leaves the session to the others.
+         if (disposing && edicconf7.IsInitialized)
          {
             End();
          }
@@ -405,6 +406,10 @@ namespace Calrito.EDIC.ConfigData
             if (!edicconf7.IsInitialized)
             {
                retVal = edicconf7.Init();
+            }
+            else
+            {
+               retVal = true;
             }
 
             // The snapshot is created, read and closed under the shared lock. This keeps other

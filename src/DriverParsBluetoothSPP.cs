@@ -162,8 +162,8 @@ namespace Calrito.EDIC.ConfigData
 		public override String GetValue(UInt32 Index)
 		{
 			// Index must be below GetValueCount, otherwise the array access throws; a null field
-			// value, such as an unset string, throws on ToString.
-			return edp_.GetType().GetFields()[Index].GetValue(edp_).ToString();
+			// value, such as an unset string, gives an empty string.
+			return Convert.ToString(edp_.GetType().GetFields()[Index].GetValue(edp_));
 		} // GetValue
 
 		/// <summary>

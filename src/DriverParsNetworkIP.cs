@@ -164,8 +164,8 @@ namespace Calrito.EDIC.ConfigData
 		public override String GetValue(UInt32 Index)
 		{
 			// Index must be below GetValueCount; a null field, such as an unset target string,
-			// throws on ToString.
-			return edp_.GetType().GetFields()[Index].GetValue(edp_).ToString();
+			// gives an empty string.
+			return Convert.ToString(edp_.GetType().GetFields()[Index].GetValue(edp_));
 		} // GetValue
 
 		/// <summary>

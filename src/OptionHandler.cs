@@ -84,10 +84,11 @@ namespace Calrito.EDIC.ConfigData
                                     using (RegistryKey DeviceKey = DriverKey.OpenSubKey(deviceType))
                                     {
                                         string valueName = "show";
-                                        // GetValueKind throws if "show" is missing, and that
-                                        // aborts the whole scan. A device type counts as supported
-                                        // only when "show" is a DWORD greater than 0.
-                                        bool haveShow = DeviceKey.GetValueKind(valueName).Equals(RegistryValueKind.DWord);
+                                        // GetValueKind throws if "show" is missing, so it is asked
+                                        // only when "show" is there. A device type counts as
+                                        // supported only when "show" is a DWORD greater than 0.
+                                        bool haveShow = (null != DeviceKey.GetValue(valueName)) &&
+                                            DeviceKey.GetValueKind(valueName).Equals(RegistryValueKind.DWord);
 
                                         if (haveShow)
                                         {

@@ -44,6 +44,12 @@ namespace Calrito.EDIC.ConfigData.Tests
                     Assert.True(usb.Initialize(info, 0, edic));
                     Assert.True(usb.IsNotPresent);
                     Assert.Equal("USB - not connected", usb.ToString());
+                    foreach (HostConType type in new[] { HostConType.BLUETOOTH, HostConType.NET_IP })
+                    {
+                        HostConnection missing = new HostConnection(type);
+                        Assert.True(missing.Initialize(info, 0, edic));
+                        Assert.Equal("", missing.GetParamValue(0));
+                    }
 
                     Assert.Throws<ArgumentException>(() => usb.GetDriverParameter().LoadConnectionInfo(edic, IntPtr.Zero, 0));
                 }

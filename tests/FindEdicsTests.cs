@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using Calrito.EDIC.ConfigData;
 using Xunit;
 using static Calrito.EDIC.ConfigIF.edicconf7;
@@ -36,8 +37,22 @@ namespace Calrito.EDIC.ConfigData.Tests
                 Assert.False(wlan.IsBluetoothConnected);
                 Assert.True(wlan.CompareTo(verarm) > 0);
                 Assert.True(verarm == driver.Reload(100231));
+
+                // the running driver serves a second Initialize and a second instance, and that
+                // instance, left to the garbage collector, does not end it for the first
+                Assert.True(driver.Config.Initialize());
+                Assert.True(InitializeAndForgetASecondInstance());
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.True(ConfigurationData.IsInitialized);
             }
             Assert.False(ConfigurationData.IsInitialized);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool InitializeAndForgetASecondInstance()
+        {
+            return new ConfigurationData().Initialize();
         }
 
         [Fact]
