@@ -133,9 +133,8 @@ namespace Calrito.EDIC.ConfigData
 			}
 			catch (Exception)
 			{
-				// Exceptions from the native layer are swallowed; the caller sees the result of
-				// the last successful load, or false if none happened.
-				return isLoaded_;
+				// A native failure fails this load; edp_ and the flags keep an earlier load.
+				return false;
 			}
 			return isLoaded_;
 		} // LoadConnectionInfo

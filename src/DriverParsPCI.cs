@@ -79,9 +79,8 @@ namespace Calrito.EDIC.ConfigData
             edp_.irq = 0;
             edp_.memBase = 0;
             edp_.memSize = 0;
-            // Unlike the card slot, Bluetooth and network classes, PCI starts with status DONE, so
-            // Status reports success even before any load.
-            edp_.status = (UInt32) Status.DONE;
+            // Placeholder status until a load succeeds; the Status property reports it until then.
+            edp_.status = 0xffffffff;
             connectionType_ = HostConType.PCI;
             connectionName_ = "PCI";
         } // Constructor
@@ -143,9 +142,8 @@ namespace Calrito.EDIC.ConfigData
 			}
 			catch (Exception)
 			{
-				// Native failures are swallowed; the return value reflects only earlier successful
-				// loads.
-				return isLoaded_;
+				// A native failure fails this load; edp_ and the flags keep an earlier load.
+				return false;
 			}
 			return isLoaded_;
 		} // LoadConnectionInfo

@@ -133,9 +133,8 @@ namespace Calrito.EDIC.ConfigData
 			}
 			catch (Exception)
 			{
-				// Native failures are swallowed; the return value reflects only earlier successful
-				// loads.
-				return isLoaded_;
+				// A native failure fails this load; edp_ and the flags keep an earlier load.
+				return false;
 			}
 			return isLoaded_;
 		} // LoadConnectionInfo

@@ -51,8 +51,8 @@ namespace Calrito.EDIC.ConfigData
         {
             // Defaults ..
             edp_.numChannels = 0;
-            // Like PCI, USB starts with status DONE, so Status reports success before any load.
-            edp_.status = (UInt32) Status.DONE;
+            // Placeholder status until a load succeeds; the Status property reports it until then.
+            edp_.status = 0xffffffff;
             connectionType_ = HostConType.USB;
             connectionName_ = "USB";
         }
@@ -112,9 +112,8 @@ namespace Calrito.EDIC.ConfigData
 			}
 			catch (Exception)
 			{
-				// Native failures are swallowed; the return value reflects only earlier successful
-				// loads.
-				return isLoaded_;
+				// A native failure fails this load; edp_ and the flags keep an earlier load.
+				return false;
 			}
 			return isLoaded_;
 		} // LoadConnectionInfo
