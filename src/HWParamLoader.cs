@@ -148,7 +148,11 @@ namespace Calrito.EDIC.ConfigData
             {
                 done_ = true;
             }
-            OnHardwareParametersLoaded(sender, new EventArgs());
+            // Raised only when the parameters were loaded, not on cancel or error.
+            if (null == e.Error && !e.Cancelled && true.Equals(e.Result))
+            {
+                OnHardwareParametersLoaded(sender, new EventArgs());
+            }
         }
 
         protected void bw_DoWork(object sender, DoWorkEventArgs e)
@@ -184,7 +188,7 @@ namespace Calrito.EDIC.ConfigData
                     mine = false;
                     try
                     {
-                        HandleParameterLoading();
+                        e.Result = HandleParameterLoading();
                     }
                     catch (ErrorGettingHardwareParametersException) { } // don't care
                     break;

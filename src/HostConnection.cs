@@ -110,6 +110,7 @@ namespace Calrito.EDIC.ConfigData
         {
             nint pEdicFindings = IntPtr.Zero;
             bool retVal = true;
+            bool reloaded = false;
 
             // The whole search runs under the shared config lock, so driver handles are never
             // enumerated at the same time as other locked configuration work.
@@ -147,7 +148,7 @@ namespace Calrito.EDIC.ConfigData
                                         {
                                             try
                                             {
-                                                Initialize(pEdicInfo, curHCIndex, parentEdic_);
+                                                reloaded = Initialize(pEdicInfo, curHCIndex, parentEdic_);
                                                 // Only the first host connection of a matching type
                                                 // is reloaded. If Initialize throws, the loop goes
                                                 // on to the next connection of that type.
@@ -160,8 +161,8 @@ namespace Calrito.EDIC.ConfigData
                                         }
                                     }
                                     // After the matching device is found, the remaining devices
-                                    // are not checked, even when no connection matched. retVal
-                                    // then stays true.
+                                    // are not checked, even when no connection matched; nothing
+                                    // is then reloaded and the result is false.
                                     break;
                                 }
                             }
@@ -184,7 +185,7 @@ namespace Calrito.EDIC.ConfigData
                     CloseHFINDEDICS(pEdicFindings);
                 }
             }
-            return retVal;
+            return retVal && reloaded;
         }
         #endregion consructors and host connection detail handling
 

@@ -88,6 +88,7 @@ namespace Calrito.EDIC.ConfigData
                         catch (SocketException se)
                         {
                             Results.Enqueue(string.Format("DNS Error: {0}", se.Message));
+                            pingSender.Dispose();
                             return false;
                         }
                     }
@@ -98,6 +99,7 @@ namespace Calrito.EDIC.ConfigData
                     Results.Enqueue("Error while sending ping");
                     Results.Enqueue(e.Message);
                     ReportProgress(80);
+                    pingSender.Dispose();
                     return false;
                 }
                 if (null != result)
@@ -160,6 +162,7 @@ namespace Calrito.EDIC.ConfigData
                 Results.Enqueue("- No replies for calculation -");
             }
             ReportProgress(80);
+            pingSender.Dispose();
             return true;
         }
         
