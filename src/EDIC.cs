@@ -246,14 +246,14 @@ namespace Calrito.EDIC.ConfigData
             }
 
             // The handle returned by this lookup must be closed after loading, as below.
-            IntPtr ediccHandle = edicconf7.FindConflictBluetoothHostCon(EdicType, SerialNumber, EdicDriverPars);
+            IntPtr edicHandle = edicconf7.FindConflictBluetoothHostCon(EdicType, SerialNumber, EdicDriverPars);
 
             // If loading throws, the handle is not closed.
-            LoadEDICInformation(ediccHandle);
+            LoadEDICInformation(edicHandle);
 
 			// The handle is released after the data has been copied, so the instance keeps no
 			// native handle.
-			edicconf7.CloseHEDICINFO(ediccHandle);
+			edicconf7.CloseHEDICINFO(edicHandle);
         }
 
         /// <summary>
@@ -264,16 +264,16 @@ namespace Calrito.EDIC.ConfigData
         public EDIC(IntPtr Snapshot, UInt32 EdicIndex)
         {
             // A zero handle means the index is out of range or the snapshot is invalid.
-            IntPtr ediccHandle = edicconf7.GetEdicInfo(Snapshot, EdicIndex);
+            IntPtr edicHandle = edicconf7.GetEdicInfo(Snapshot, EdicIndex);
 
-            if (IntPtr.Zero == ediccHandle)
+            if (IntPtr.Zero == edicHandle)
             {
                 throw new ArgumentException(this.ToString() + ": Couldn't get access to an edic data set with this parameters: snapshot handle: " + Snapshot.ToString() + ", EdicIndex: " + EdicIndex.ToString());
             }
 
-            LoadEDICInformation(ediccHandle);
+            LoadEDICInformation(edicHandle);
 
-            edicconf7.CloseHEDICINFO(ediccHandle);
+            edicconf7.CloseHEDICINFO(edicHandle);
         }
 
         public edicconf7.Status AddNetIPConnection() 
@@ -305,13 +305,13 @@ namespace Calrito.EDIC.ConfigData
 				// Only the first NET_IP entry is reloaded; after a successful reload every
 				// non-NET_IP entry loses its active flag, so the new network connection is the
 				// only active one.
-				foreach (HostConnection htlCon in hostConns_)
+				foreach (HostConnection hostCon in hostConns_)
 				{
-					if (htlCon.ConnectionType.Equals(edicconf7.HostConType.HOSTCON_NET_IP))
+					if (hostCon.ConnectionType.Equals(edicconf7.HostConType.HOSTCON_NET_IP))
 					{
 						// A failed reload stops the update and leaves the other flags unchanged,
 						// while the returned status still reports success.
-						if (!htlCon.ReloadData())	// check new hostcon is also there
+						if (!hostCon.ReloadData())	// check new hostcon is also there
 						{
 							break;
 						}

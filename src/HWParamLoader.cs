@@ -158,13 +158,13 @@ namespace Calrito.EDIC.ConfigData
         protected void bw_DoWork(object sender, DoWorkEventArgs e)
         {
             bool mine = false;
-            int intern = 10;
+            int progress = 10;
 
             do
             {
                 // Progress cycles from 10 to 30 while this loader waits for its turn.
-                ReportProgress(intern++);
-                if (intern > 30) intern = 10;
+                ReportProgress(progress++);
+                if (progress > 30) progress = 10;
 
                 lock (LockObj)
                 {
