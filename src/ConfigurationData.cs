@@ -292,7 +292,7 @@ namespace Calrito.EDIC.ConfigData
             // UNSPEC_FAILURE and TARGET_NOT_REACHABLE trigger the retry. Any other status,
             // including Ok, is returned at once.
             status = edicconf7.AddEdicNetIPHostCon(new edicconf7.EdicDriverPars_net_ip(TargetID, IsName), true);
-         } while (--count > 0 && ((Status)status == Status.UNSPEC_FAILURE || (Status)status == Status.TARGET_NOT_REACHABLE));
+         } while (--count > 0 && (status == Status.UNSPEC_FAILURE || status == Status.TARGET_NOT_REACHABLE));
 
          return status;
       }

@@ -116,7 +116,7 @@ namespace Calrito.EDIC.ConfigData
                     retVal = edic_.ReloadHWParams();
                     break;
                 case HardwareParType.TypeUSBLAN: // for future use
-                    retVal = edic_.ReloadHWParams(); ;
+                    retVal = edic_.ReloadHWParams();
                     break;
                 case HardwareParType.Type_NONE: // default case
                     break;

@@ -61,7 +61,7 @@ namespace Calrito.EDIC.ConfigData
                 // The value is read as decimal and shown as hex zero-padded to StuffingSize, e.g.
                 // "255" with 4 gives "00FF". Input that is not a number or does not fit in 64 bits
                 // is returned unchanged.
-                hexString = UInt64.Parse((tmpResult)).ToString("X" + StuffingSize.ToString());
+                hexString = UInt64.Parse(tmpResult).ToString("X" + StuffingSize.ToString());
             }
             catch (System.Exception)
             {
@@ -82,7 +82,7 @@ namespace Calrito.EDIC.ConfigData
             return driverParam_;
         }
 
-        public bool Initialize( nint EdicInfo, uint ConnIndex, EDIC Edic )
+        public bool Initialize( IntPtr EdicInfo, uint ConnIndex, EDIC Edic )
         {
             activeConnection_ = ConnIndex.Equals(GetActiveHostConIndex(EdicInfo));
             parentEdic_ = Edic;
@@ -108,7 +108,7 @@ namespace Calrito.EDIC.ConfigData
         /// </returns>
         internal bool ReloadData()
         {
-            nint pEdicFindings = IntPtr.Zero;
+            IntPtr pEdicFindings = IntPtr.Zero;
             bool retVal = true;
             bool reloaded = false;
 
@@ -130,7 +130,7 @@ namespace Calrito.EDIC.ConfigData
                     uint amountOfFoundEdics = GetNumEdics(pEdicFindings);
                     for (uint curEdicIndex = 0; curEdicIndex < amountOfFoundEdics; curEdicIndex++)
                     {
-                        nint pEdicInfo = IntPtr.Zero;
+                        IntPtr pEdicInfo = IntPtr.Zero;
                         try
                         {
                             pEdicInfo = GetEdicInfo(pEdicFindings, curEdicIndex);

@@ -151,7 +151,7 @@ namespace Calrito.EDIC.ConfigData
             Results.Enqueue(string.Format("Ping statistics for {0}:", ip_ != null ? ip_.ToString() : hostName_));
             // Loss uses integer division, so it rounds down, e.g. 1 lost of 3 gives 33%. A
             // canceled run counts only the pings actually sent.
-            Results.Enqueue(string.Format("Packets: Sent = {0},  Received = {1}, Lost = {2} <{3}% loss>,", sentCount, successCount, (sentCount - successCount), (0 < sentCount) ? Convert.ToInt32(((sentCount - successCount) * 100 / sentCount)) : 0));
+            Results.Enqueue(string.Format("Packets: Sent = {0},  Received = {1}, Lost = {2} <{3}% loss>,", sentCount, successCount, (sentCount - successCount), (0 < sentCount) ? (sentCount - successCount) * 100 / sentCount : 0));
             Results.Enqueue("Approximate round trip times in milli-seconds:");
             if (GlobalTime != -1)
             {
