@@ -113,8 +113,8 @@ namespace Calrito.EDIC.ConfigData
         public override bool Initialize(EDIC Edic)
         {
             hwParams_ = GetEdicHardwarePars_USBBLUE(Edic.Type, Edic.SerialNumber);
-            // Initialization succeeds only when the device reports a status of exactly 1.
-            if (1 == hwParams_.status)
+            // Initialization succeeds only when the device reports the status OK.
+            if ((uint)Status.OK == hwParams_.status)
             {
                 OnHardwareParametersLoaded();
                 return true;
@@ -185,9 +185,8 @@ namespace Calrito.EDIC.ConfigData
                 tmpHWPars.bt_pars.szPin = PIN;
                 tmpHWPars.bt_pars.secMode = SecurityMode;
             }
-            // Marks the struct as valid, matching the status of 1 that Initialize treats as
-            // success.
-            tmpHWPars.status = 1;
+            // Marks the struct as valid, matching the status OK that Initialize treats as success.
+            tmpHWPars.status = (uint)Status.OK;
 
             if (RunTimeTools.DebugModeOfCaller())
             {

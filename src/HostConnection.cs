@@ -38,9 +38,9 @@ namespace Calrito.EDIC.ConfigData
         public bool IsLoaded { get { return driverParam_.IsLoaded; } }
         public bool IsManuallyHandled { get { return manualHandling_; } }
         /// <summary>
-        /// 0x100 is the raw driver status that this class reads as "not present".
+        /// NOT_SUPPORTED is the driver status that this class reads as "not present".
         /// </summary>
-        public bool IsNotPresent { get { return (0x100 == (int)driverParam_.Status); } }
+        public bool IsNotPresent { get { return (Status.NOT_SUPPORTED == driverParam_.Status); } }
         #endregion properties
 
         #region access to the driverParams

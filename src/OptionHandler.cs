@@ -92,7 +92,7 @@ namespace Calrito.EDIC.ConfigData
 
                                         if (haveShow)
                                         {
-                                            Object val = DeviceKey.GetValue("show", 0);
+                                            Object val = DeviceKey.GetValue(valueName, 0);
                                             if ((null != val) && (0 < (Int32)val) &&
                                                 (!supportedDevices_.Contains(AvailableDeviceTypes[deviceType])))
                                             {
